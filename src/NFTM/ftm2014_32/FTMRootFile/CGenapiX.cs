@@ -1,0 +1,11 @@
+using MyFamily.Shared.Interfaces;
+
+namespace NFTMfile
+{
+    class CGenapiX
+    {
+        public CGenapiX()
+        {
+        }
+    }
+}
