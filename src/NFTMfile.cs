@@ -130,6 +130,7 @@ namespace NFTMfile
                         GC.Collect();
 
                         m_bOpen = false;
+                        m_fileName = null;
                         errCode = GenapiReturnCode.D4OK;
                     }
                     break;
@@ -352,7 +353,7 @@ namespace NFTMfile
                     if (id == 0)
                         errCode = GenapiReturnCode.r4after;
 
-                    if (factID.Equals(0))
+                    if (factID == 0)
                         errCode = get_memo(id, out xd);
                     else
                         errCode = get_memo_ev(id, factID, out xd, factRel);
@@ -1238,7 +1239,7 @@ namespace NFTMfile
             }
 
             //Optimisation, return notes for the most recent person if the request continues to relate to that person
-            if (m_person.ID != id)
+            if (m_person == null || m_person.ID != id)
             {
                 m_person = m_dataService.People.Get(id);
             }

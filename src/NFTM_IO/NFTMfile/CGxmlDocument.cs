@@ -141,6 +141,7 @@ namespace NFTMfile
         r4bof = 4,              /* bof in backwards direction */
         r4bufferTooSmall = 5,   /* the buffer passed in is too small to hold the value retrieved */
         r4HTTPerror = 6,        /* invalid response from the server in client/server environment */
+        GEN_UW_FILE_NOPEN = 7,  /* the data file is not open */
         TRUE = 1,
         FALSE = 0
     };  // GenapiReturnCode Enum
@@ -150,6 +151,7 @@ namespace NFTMfile
     {
         FTM_UNDEFINED_VER,
         FTM2008_VER,
+        FTM2008_SE_P,
         FTM2009_VER,
         FTM2010_VER,
         FTM2011_VER,

@@ -5,6 +5,10 @@ using MyFamily.Shared.Interfaces;
 
 public partial class TempPerson : IPerson
 {
+    private PersonID _perID;
+    private PersonFormatInfo _formatter;
+    private TempPersonName name;
+
     public PersonID ExternalID
     {
         get

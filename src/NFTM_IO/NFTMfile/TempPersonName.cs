@@ -4,6 +4,11 @@ using MyFamily.Shared.Interfaces;
 
 public partial class TempPersonName : IPersonName
 {
+    private string familyName;
+    private string givenName;
+    private string nameSuffix;
+    private PersonFormatInfo _formatter;
+
     public FormatInfo Formatter
     {
         get
