@@ -371,15 +371,11 @@ public class GenapixTests
     public void Job21_DumpAssembliesFollowsReferences()
     {
         Assembly asm = typeof(GenapixClass).Assembly;
-        StringWriter text = new StringWriter();
-        using (MemoryStream ms = new MemoryStream())
-        {
-            StreamWriter writer = new StreamWriter(ms);
-            m_genapix.dumpAssemblies(ref asm, ref writer, 0);
-            writer.Flush();
-            text.Write(System.Text.Encoding.UTF8.GetString(ms.ToArray()));
-        }
-        string dump = text.ToString();
+        MemoryStream ms = new MemoryStream();
+        StreamWriter writer = new StreamWriter(ms);
+        m_genapix.dumpAssemblies(ref asm, ref writer, 0);
+        writer.Flush();
+        string dump = System.Text.Encoding.UTF8.GetString(ms.ToArray());
         Assert.StartsWith("Assembly FTM2014,", dump);
         Assert.Contains("Module " + asm.Location, dump);
         Assert.Contains("\tAssembly MyFamily.Shared,", dump);
