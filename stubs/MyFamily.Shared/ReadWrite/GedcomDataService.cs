@@ -95,15 +95,9 @@ namespace MyFamily.Shared.ReadWrite
             }
         }
 
+        // The file is read whole when opened: nothing is held open.
         public void Dispose()
         {
-            People = new PersonList();
-            m_records.Clear();
-            m_persons.Clear();
-            m_families.Clear();
-            m_sources.Clear();
-            m_repositories.Clear();
-            m_places.Clear();
         }
 
         // Lines "level [@xref@] TAG [value]" into a tree of records; CONT and CONC join into the value above.
