@@ -693,7 +693,7 @@ namespace NFTMfile
                         map.m_recno = m_alphaIndex.m_cur;
                         if (m_deb != null)
                         {
-                            m_deb.Write("\tp is [{0}] {1}\n", m_person.ID, m_person.Name.ToString());
+                            m_deb.Write("\tp is [{0}] {1}\n", m_person.ID, m_person.Name);
                             m_deb.Flush();
                         }
 
@@ -748,6 +748,10 @@ namespace NFTMfile
 
             if ((m_fileName == null) || (m_fileName != fileName))
             {
+                if (m_dataService != null)
+                    m_dataService.Dispose();
+                m_dataService = null;
+                m_bOpen = false;
                 m_fileName = fileName;
                 try
                 {
@@ -808,7 +812,8 @@ namespace NFTMfile
                 m_deb.Flush();
             }
             //Clear any cached data extracted from person xml
-            m_extract_ev.m_id = 0;
+            m_extract_ev.m_id = m_extract_par.m_id = m_extract_chi.m_id = 0;
+            m_person = null;
 
             bufout = "OK";
             return true;
@@ -975,7 +980,7 @@ namespace NFTMfile
                     map.m_recno = m_alphaIndex.m_cur;
                     if (m_deb != null)
                     {
-                        m_deb.Write("\tCFTMfile/getn_pe/p is [{0}] {1}\n", m_person.ID, m_person.Name.ToString());
+                        m_deb.Write("\tCFTMfile/getn_pe/p is [{0}] {1}\n", m_person.ID, m_person.Name);
                         m_deb.Flush();
                     }
 
@@ -1023,7 +1028,7 @@ namespace NFTMfile
             else
             {
                 string s = personEl.GetAttribute(attrib);
-                if (s != null)
+                if (s != null && s.Length > 0)
                     return (PersonID)Convert.ToInt32(s);
                 else
                     return 0;
@@ -1078,7 +1083,7 @@ namespace NFTMfile
                         if (valueText.Value == gender)
                         {
                             string s = parEl.GetAttribute("id");
-                            if (s != null)
+                            if (s != null && s.Length > 0)
                             {
                                 if (m_deb != null)
                                 {
@@ -1384,7 +1389,7 @@ namespace NFTMfile
             if (relatEl != null)
             {
                 s = relatEl.GetAttribute("id");
-                if (s != null)
+                if (s != null && s.Length > 0)
                     relID = (RelationshipID)Convert.ToInt32(s);
             }
             if (m_deb != null)
@@ -1534,7 +1539,7 @@ namespace NFTMfile
                 return 0;
 
             string s = citationEl.GetAttribute("id");
-            if (s != null)
+            if (s != null && s.Length > 0)
                 return (SourceID)Convert.ToInt32(s);
             else
                 return 0;

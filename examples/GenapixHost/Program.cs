@@ -17,7 +17,12 @@ class GenapixHost
         {
             string[] parts = line.Split(new[] { ' ' }, 2);
             string request = parts.Length > 1 ? parts[1] : "";
-            GenapiFunctionCodes func = (GenapiFunctionCodes)Enum.Parse(typeof(GenapiFunctionCodes), parts[0]);
+            GenapiFunctionCodes func;
+            if (!Enum.TryParse(parts[0], out func))
+            {
+                Console.WriteLine("{0}: not a GenapiFunctionCodes name", parts[0]);
+                continue;
+            }
             char[] buf = new char[buflen];
 
             request.CopyTo(0, buf, 0, request.Length);

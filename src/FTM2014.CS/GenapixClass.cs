@@ -121,7 +121,7 @@ namespace FTM2014
                 if (m_deb != null)
                     m_deb.Write(s_depth + "Module {0}\n", module.FullyQualifiedName);
                 dirText = Path.GetDirectoryName(module.FullyQualifiedName);
-                if (dirText.Contains("WINDOWS") || (depth > 10))
+                if (dirText.ToUpper().Contains("WINDOWS") || (depth > 10))
                 {
                     return;
                 }
@@ -131,7 +131,14 @@ namespace FTM2014
             {
                 Assembly a;
 
-                a = Assembly.Load(an.FullName);
+                try
+                {
+                    a = Assembly.Load(an.FullName);
+                }
+                catch (IOException)
+                {
+                    a = null;
+                }
                 if (a != null)
                     dumpAssemblies(ref a, ref m_deb, depth + 1);
                 else
@@ -168,6 +175,8 @@ namespace FTM2014
                 }
                 if (regKeyValue == null || regKeyValue.ToString().Equals(""))
                     return false;
+                if (regKeyValue.ToString().StartsWith("\""))   // "C:\...\ftm.exe" "%1"
+                    regKeyValue = regKeyValue.ToString().Split('"')[1];
                 tempText = Path.GetPathRoot(regKeyValue.ToString());
                 dirText = Path.GetDirectoryName(regKeyValue.ToString());
                 dllPath = Path.Combine(tempText, dirText);

@@ -219,7 +219,7 @@ namespace NFTMfile
             rec.SetAttribute("recno", m_recno.ToString());
             if (m_deb != null)
             {
-                m_deb.Write("\tCGperson/getPerson type {3} doing ID={0}, recno={2} {1}\n", p.ID, p.Name.ToString(), m_recno, type);
+                m_deb.Write("\tCGperson/getPerson type {3} doing ID={0}, recno={2} {1}\n", p.ID, p.Name, m_recno, type);
                 m_deb.Flush();
             }
 
@@ -563,10 +563,10 @@ namespace NFTMfile
                         {
                             if (m_deb != null)
                             {
-                                m_deb.Write("\t\t\tCGperson/getPerson 'facts = null' or facts.Count = {2}  other.ID {0} relationship.ID {1}\n", pOther.ID, relationship.ID, facts.Count);
+                                m_deb.Write("\t\t\tCGperson/getPerson 'facts = null' or facts.Count = {2}  other.ID {0} relationship.ID {1}\n", (pOther != null) ? (int)pOther.ID : 0, relationship.ID, (facts != null) ? facts.Count : 0);
                                 m_deb.Flush();
                             }
-                            eventX = genEvent(ref personXMLdoc, null, (int)pOther.ID, false, relationship);
+                            eventX = genEvent(ref personXMLdoc, null, (pOther != null) ? (int)pOther.ID : 0, false, relationship);
                             if (eventX != null)
                                 rec.AppendChild(eventX);
                         }

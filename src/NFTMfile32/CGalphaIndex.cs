@@ -89,6 +89,11 @@ namespace NFTMfile
 
         public GenapiReturnCode getFirst(out IPerson p)
         {
+            if (m_tot == 0)
+            {
+                p = null;
+                return GenapiReturnCode.r4eof;
+            }
             m_cur = 0;
             p = m_sortedPeople[m_cur];
 
@@ -104,7 +109,7 @@ namespace NFTMfile
                 return GenapiReturnCode.r4eof;
             }
             p = m_sortedPeople[++m_cur];
-            if (m_deb != null) { m_deb.Write("\tCGalphaIndex/getNext returning {0} [{1}] {2}\n", m_cur, m_sortedPeople[m_cur].ID, m_sortedPeople[m_cur].Name.ToString()); m_deb.Flush(); }
+            if (m_deb != null) { m_deb.Write("\tCGalphaIndex/getNext returning {0} [{1}] {2}\n", m_cur, m_sortedPeople[m_cur].ID, m_sortedPeople[m_cur].Name); m_deb.Flush(); }
 
             return GenapiReturnCode.D4OK;
         }
@@ -213,8 +218,8 @@ namespace NFTMfile
             }
             else
             {
-                if (surname[0] < 'A')
-                {   // String starts with a digit
+                if (surname.Length == 0 || surname[0] < 'A')
+                {   // String is empty or starts with a digit
                     // Digits are alphabetically prior to 'A' 
                     return GenapiReturnCode.r4bof;
                 }
@@ -271,14 +276,14 @@ namespace NFTMfile
                 return;
             }
             gvn = nm["given"];
-            if (gvn != null) given = gvn.FirstChild.Value;
+            if (gvn != null) given = gvn.InnerText;
             else if (m_deb != null)
             {
                 m_deb.Write("\t'given' node not found\n");
                 m_deb.Flush();
             }
             surn = nm["family"];
-            if (surn != null) surname = surn.FirstChild.Value;
+            if (surn != null) surname = surn.InnerText;
             else if (m_deb != null)
             {
                 m_deb.Write("\t'family' node not found\n");
@@ -287,7 +292,7 @@ namespace NFTMfile
             suff = nm["suffix"];
             if (suff != null)
             {
-                suffix = suff.FirstChild.Value;
+                suffix = suff.InnerText;
             }
         }
     }

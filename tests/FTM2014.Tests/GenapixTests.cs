@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Xml;
 using FTM2014;
 using Microsoft.Win32;
@@ -39,6 +40,14 @@ public class GenapixTests
 
     void Open() { Assert.Equal((0, "OK"), Call(GENIMP_OPEN, Family)); }
 
+    // A GEDCOM file in the temp folder holding the given records.
+    static string Ged(string records)
+    {
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ged");
+        File.WriteAllText(path, "0 HEAD\n" + records + "0 TRLR\n");
+        return path;
+    }
+
     [Fact]
     public void Job1_OpenCheckCloseAndOpenAgain()
     {
@@ -59,6 +68,20 @@ public class GenapixTests
         Assert.Contains("FileNotFoundException", r.answer);
         Assert.EndsWith("'GetDataService' failed", r.answer);
         Assert.Equal((int)GenapiReturnCode.GEN_UW_FILE_NOPEN, Call(IS_OPEN).code);
+
+        Open();
+        Assert.Equal((int)GenapiReturnCode.GEN_UW_FILE_NOPEN, Call(GENIMP_OPEN, "nowhere.ged").code);
+        Assert.Equal((int)GenapiReturnCode.GEN_UW_FILE_NOPEN, Call(IS_OPEN).code);
+    }
+
+    [Fact]
+    public void Job1_AnotherFileForgetsThePersonOfTheFirst()
+    {
+        Open();
+        Call(GET_PEP, Person(3));
+        Assert.Equal((0, "OK"), Call(GENIMP_OPEN, Ged("0 @I1@ INDI\n0 @I2@ INDI\n0 @I3@ INDI\n1 NAME Solo /Person/\n")));
+        var r = Call(GET_FO, Person(3));
+        Assert.Equal((2, "0"), (r.code, Id(r.answer)));
     }
 
     [Fact]
@@ -107,6 +130,7 @@ public class GenapixTests
         var r = Call(GET_PEP, Person(99));
         Assert.Equal(2, r.code);
         Assert.Equal("0", Id(r.answer));
+        Assert.Equal((2, "Done"), Call(GET_PEP, Env("<person/>")));
     }
 
     [Fact]
@@ -158,6 +182,10 @@ public class GenapixTests
         r = Call(GETR_PE, Env("<person recno=\"7\"/>"));
         Assert.Equal((2, "0"), (r.code, Id(r.answer)));
         Assert.Equal("4", Id(Call(GETF_PEN).answer));
+
+        Assert.Equal((0, "OK"), Call(GENIMP_OPEN, Ged("")));
+        r = Call(GET_FIRST_SURNAME);
+        Assert.Equal((3, "0"), (r.code, Id(r.answer)));
     }
 
     [Fact]
@@ -184,6 +212,7 @@ public class GenapixTests
         Assert.Equal("3", Id(r.answer));
         Assert.Equal("4", At(r.answer, "//person/@recno"));
         Assert.Equal(3, Call(GET_PEN, Env(string.Format(name, "Zed", "Zzz"))).code);
+        Assert.Equal("5", Id(Call(GET_PEN, Env(string.Format(name, "", "Hartley"))).answer));
     }
 
     [Fact]
@@ -198,6 +227,9 @@ public class GenapixTests
         Assert.Equal("3", Id(Call(GET_MATCH).answer));
         Assert.Equal("7", Id(Call(GETN_MATCH).answer));
         Assert.Equal(3, Call(GETN_MATCH).code);
+
+        Assert.Equal(0, Call(GENIMP_QUERY, Env("<person><name><given>JO</given></name><child/></person>")).code);
+        Assert.Equal("3", Id(Call(GET_MATCH).answer));
     }
 
     [Fact]
@@ -315,6 +347,17 @@ public class GenapixTests
     }
 
     [Fact]
+    public void Job16_CitationOfAnyFactIsLookedUpForThatPerson()
+    {
+        Open();
+        string request = "<ProgenyGenapix><person id=\"{0}\"><event><citation id=\"2\"/></event></person></ProgenyGenapix>";
+        var r = Call(FORMAT_CIT, string.Format(request, 3));
+        Assert.Equal((0, "13"), (r.code, At(r.answer, "//person[@id='3']/event[citation/@id='2']/@id")));
+        Call(GET_FO, Person(3));
+        Assert.Equal((2, ""), Call(FORMAT_CIT, string.Format(request, 1)));
+    }
+
+    [Fact]
     public void Job17_SearchKey()
     {
         Open();
@@ -380,5 +423,19 @@ public class GenapixTests
         Assert.Contains("Module " + asm.Location, dump);
         Assert.Contains("\tAssembly MyFamily.Shared,", dump);
         Assert.DoesNotContain("mscorlib", dump);
+
+        // An assembly that refers to one that is nowhere to be found.
+        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Directory.CreateDirectory(dir);
+        AssemblyBuilder missing = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Missing"), AssemblyBuilderAccess.Save, dir);
+        Type baseType = missing.DefineDynamicModule("Missing", "Missing.dll").DefineType("M", TypeAttributes.Public).CreateType();
+        AssemblyBuilder referrer = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Referrer"), AssemblyBuilderAccess.Save, dir);
+        referrer.DefineDynamicModule("Referrer", "Referrer.dll").DefineType("R", TypeAttributes.Public, baseType).CreateType();
+        referrer.Save("Referrer.dll");
+        asm = Assembly.LoadFile(Path.Combine(dir, "Referrer.dll"));
+        ms.SetLength(0);
+        m_genapix.dumpAssemblies(ref asm, ref writer, 0);
+        writer.Flush();
+        Assert.Contains("Ref Assembly Missing, Version=0.0.0.0, Culture=neutral, PublicKeyToken=null failed to Load", System.Text.Encoding.UTF8.GetString(ms.ToArray()));
     }
 }

@@ -118,7 +118,7 @@ namespace NFTMfile
                         break;
                     case "child":
                         strId = elem.GetAttribute("id");
-                        if (strId == null)
+                        if (strId == null || strId.Length == 0)
                             break;
                         id = Convert.ToInt32(strId);
                         m_childs.Enqueue(id);
@@ -201,22 +201,22 @@ namespace NFTMfile
         {
             string s = "";
             bool ok;
-            XmlElement name = m_name["given"];
-            XmlElement surname = m_name["family"];
-            if (name.FirstChild != null)
+            XmlElement name = (m_name != null) ? m_name["given"] : null;
+            XmlElement surname = (m_name != null) ? m_name["family"] : null;
+            if (name != null && name.FirstChild != null)
                 s = name.FirstChild.Value;
-            if (surname.FirstChild != null)
+            if (surname != null && surname.FirstChild != null)
             {
                 if (s.Length > 0)
                     s = s.Insert(s.Length, " ");
                 s = s.Insert(s.Length, surname.FirstChild.Value);
             }
             s += string.Format(" ({0})", m_id);
-            m_eventIter.Reset();
-            ok = m_eventIter.MoveNext();
+            IEnumerator eventIter = m_events.GetEnumerator();
+            ok = eventIter.MoveNext();
             while (ok)
             {
-                XmlElement ev = (XmlElement)m_eventIter.Current;
+                XmlElement ev = (XmlElement)eventIter.Current;
                 s += ", ";
                 name = ev["type"];
                 if (name != null)
@@ -227,7 +227,7 @@ namespace NFTMfile
                 name = ev["place"];
                 if (name != null)
                     s += name.FirstChild.Value + " ";
-                ok = m_eventIter.MoveNext();
+                ok = eventIter.MoveNext();
             }
             s = s.Insert(s.Length, "\n");
             return s;

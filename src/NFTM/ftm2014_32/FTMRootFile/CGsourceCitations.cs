@@ -146,6 +146,8 @@ namespace NFTMfile
                 m_citaIter = m_citations.GetEnumerator();
                 initCit();
             }
+            else
+                m_citaIter = null;
             return getNextCitation(out citXMLdoc);
         }
         /* get next citation; format and make current
@@ -183,7 +185,7 @@ namespace NFTMfile
             bool found = false;
             CGcitation cit = null;
 
-            if (factID != m_factID) // get this fact's citations
+            if (factID != m_factID || p.ID != m_personID) // get this fact's citations
             {
                 getCitations(p, factID, relID, out citXMLdoc);
             }
