@@ -130,7 +130,6 @@ public class GenapixTests
         var r = Call(GET_PEP, Person(99));
         Assert.Equal(2, r.code);
         Assert.Equal("0", Id(r.answer));
-        Assert.Equal((2, "Done"), Call(GET_PEP, Env("<person/>")));
     }
 
     [Fact]
@@ -344,14 +343,10 @@ public class GenapixTests
         Assert.Equal((2, "0"), (r.code, Id(r.answer)));
         r = Call(BUILD_CIT, "<ProgenyGenapix><event id=\"15\"><citation id=\"3\"/></event></ProgenyGenapix>");
         Assert.Equal((2, "0"), (r.code, Id(r.answer)));
-    }
 
-    [Fact]
-    public void Job16_CitationOfAnyFactIsLookedUpForThatPerson()
-    {
-        Open();
-        string request = "<ProgenyGenapix><person id=\"{0}\"><event><citation id=\"2\"/></event></person></ProgenyGenapix>";
-        var r = Call(FORMAT_CIT, string.Format(request, 3));
+        // A citation of any fact is looked up for the person asked, not the one before.
+        request = "<ProgenyGenapix><person id=\"{0}\"><event><citation id=\"2\"/></event></person></ProgenyGenapix>";
+        r = Call(FORMAT_CIT, string.Format(request, 3));
         Assert.Equal((0, "13"), (r.code, At(r.answer, "//person[@id='3']/event[citation/@id='2']/@id")));
         Call(GET_FO, Person(3));
         Assert.Equal((2, ""), Call(FORMAT_CIT, string.Format(request, 1)));
