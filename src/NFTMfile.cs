@@ -400,11 +400,11 @@ namespace NFTMfile
                     }
 
                     xd = new CGxmlDocument();
-                    XmlElement tirue = xd.writeHeader();
+                    XmlElement totalRoot = xd.writeHeader();
                     XmlElement el = xd.CreateElement("total");
                     XmlText txt = xd.CreateTextNode(Convert.ToString(m_dataService.People.Count));
                     el.AppendChild(txt);
-                    tirue.AppendChild(el);
+                    totalRoot.AppendChild(el);
                     if (xd.InnerXml != null)
                     {
                         bufout = xd.InnerXml;
@@ -557,13 +557,13 @@ namespace NFTMfile
                         m_deb.Flush();
                     }
                     xd = new CGxmlDocument();
-                    XmlElement tru = xd.writeHeader();
+                    XmlElement positionRoot = xd.writeHeader();
                     XmlElement e = xd.CreateElement("position");
                     double pos;
                     errCode = m_alphaIndex.getPosition(out pos);
                     XmlText t = xd.CreateTextNode(pos.ToString());
                     e.AppendChild(t);
-                    tru.AppendChild(e);
+                    positionRoot.AppendChild(e);
                     bufout = xd.InnerXml;
                     break;
 
@@ -1114,7 +1114,7 @@ namespace NFTMfile
         public double pullPos(string bufin)
         {
             XmlDocument xd = new XmlDocument();
-            XmlElement personEl = null;
+            XmlElement positionEl = null;
 
             if (bufin.Length == 0)
                 return 0;
@@ -1128,13 +1128,13 @@ namespace NFTMfile
 
             XmlElement personsEl = XmlFile["persons"];
             if (personsEl != null)
-                personEl = personsEl["position"];
+                positionEl = personsEl["position"];
 
-            if (personEl == null)
+            if (positionEl == null)
                 return 0;
             else
             {
-                string p = personEl.FirstChild.Value;
+                string p = positionEl.FirstChild.Value;
                 return Convert.ToDouble(p);
             }
         }
@@ -1199,9 +1199,9 @@ namespace NFTMfile
             IMedia photo = m_person.Photo;
             if (photo == null)
             {
-                IMediaContainer szp = m_person as IMediaContainer;
+                IMediaContainer mediaContainer = m_person as IMediaContainer;
 
-                foreach (IMedia m in szp.Media.GetAll())
+                foreach (IMedia m in mediaContainer.Media.GetAll())
                 {
                     photo = m;
                     break;
@@ -1425,7 +1425,7 @@ namespace NFTMfile
         public int pullSkip(string bufin)
         {
             XmlDocument xd = new XmlDocument();
-            XmlElement personEl = null;
+            XmlElement skipEl = null;
 
             if (bufin.Length == 0)
                 return 0;
@@ -1439,13 +1439,13 @@ namespace NFTMfile
 
             XmlElement personsEl = XmlFile["persons"];
             if (personsEl != null)
-                personEl = personsEl["skip"];
+                skipEl = personsEl["skip"];
 
-            if (personEl == null)
+            if (skipEl == null)
                 return 0;
             else
             {
-                string p = personEl.FirstChild.Value;
+                string p = skipEl.FirstChild.Value;
                 return Convert.ToInt32(p);
             }
         }
@@ -1453,7 +1453,7 @@ namespace NFTMfile
         public int pullRecPtr(string bufin)
         {
             XmlDocument xd = new XmlDocument();
-            XmlElement personEl = null;
+            XmlElement recordEl = null;
 
             if (bufin.Length == 0)
                 return 0;
@@ -1467,13 +1467,13 @@ namespace NFTMfile
 
             XmlElement personsEl = XmlFile["persons"];
             if (personsEl != null)
-                personEl = personsEl["currentRecord"];
+                recordEl = personsEl["currentRecord"];
 
-            if (personEl == null)
+            if (recordEl == null)
                 return 0;
             else
             {
-                string p = personEl.FirstChild.Value;
+                string p = recordEl.FirstChild.Value;
                 return Convert.ToInt32(p);
             }
         }
@@ -1481,7 +1481,7 @@ namespace NFTMfile
         public GenapiKeyType pullKey(string bufin)
         {
             XmlDocument xd = new XmlDocument();
-            XmlElement personEl = null;
+            XmlElement keyEl = null;
 
             if (bufin.Length == 0)
                 return GenapiKeyType.KEY_UNDEFINED;
@@ -1495,13 +1495,13 @@ namespace NFTMfile
 
             XmlElement personsEl = XmlFile["persons"];
             if (personsEl != null)
-                personEl = personsEl["key"];
+                keyEl = personsEl["key"];
 
-            if (personEl == null)
+            if (keyEl == null)
                 return GenapiKeyType.KEY_UNDEFINED;
             else
             {
-                string p = personEl.FirstChild.Value;
+                string p = keyEl.FirstChild.Value;
                 if (m_deb != null)
                 {
                     m_deb.Write("pullKey = {0}\n", p);

@@ -23,20 +23,20 @@ namespace NFTMfile
         public int Compare(IPerson a, IPerson b)
         {
             int rv;
-            string pame, pamf;
-            if ((a != null) && (a.Name != null) && (a.Name.FamilyName != null)) pame = a.Name.FamilyName.ToLower();
-            else pame = null;
-            if ((b != null) && (b.Name != null) && (b.Name.FamilyName != null)) pamf = b.Name.FamilyName.ToLower();
-            else pamf = null;
-            if ((rv = compareNulls(ref pame, ref pamf)) != 0)
+            string aName, bName;
+            if ((a != null) && (a.Name != null) && (a.Name.FamilyName != null)) aName = a.Name.FamilyName.ToLower();
+            else aName = null;
+            if ((b != null) && (b.Name != null) && (b.Name.FamilyName != null)) bName = b.Name.FamilyName.ToLower();
+            else bName = null;
+            if ((rv = compareNulls(ref aName, ref bName)) != 0)
             {
                 return rv;
             }
-            if ((a != null) && (a.Name != null) && (a.Name.GivenName != null)) pame = a.Name.GivenName.ToLower();
-            else pame = null;
-            if ((b != null) && (b.Name != null) && (b.Name.GivenName != null)) pamf = b.Name.GivenName.ToLower();
-            else pamf = null;
-            return compareNulls(ref pame, ref pamf);
+            if ((a != null) && (a.Name != null) && (a.Name.GivenName != null)) aName = a.Name.GivenName.ToLower();
+            else aName = null;
+            if ((b != null) && (b.Name != null) && (b.Name.GivenName != null)) bName = b.Name.GivenName.ToLower();
+            else bName = null;
+            return compareNulls(ref aName, ref bName);
         }
 	}
 

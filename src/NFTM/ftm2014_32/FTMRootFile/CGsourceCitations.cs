@@ -45,7 +45,7 @@ namespace NFTMfile
             m_citaIter.Reset();
         }
         public void
-        queueCit(IFact fact, RelationshipID relID, ref Queue m_citations)
+        queueCit(IFact fact, RelationshipID relID, ref Queue queue)
         {
             IList<ICitation> citations = ((ICitationContainer)fact).Citations.GetAll();
 
@@ -59,7 +59,7 @@ namespace NFTMfile
                 cit.m_factType = fact.Type.ID;
                 cit.m_relID = relID;
 
-                m_citations.Enqueue(cit);
+                queue.Enqueue(cit);
             }
         }
         /* get all citations for this fact via fact.Citations.GetAll()
