@@ -1134,8 +1134,7 @@ namespace NFTMfile
                 return 0;
             else
             {
-                string p = positionEl.FirstChild.Value;
-                return Convert.ToDouble(p);
+                return Convert.ToDouble(positionEl.FirstChild.Value);
             }
         }
         public GenapiReturnCode defaultIndiv(out CGxmlDocument peXMLdoc)
@@ -1376,7 +1375,7 @@ namespace NFTMfile
 
             //Find the event identifier
             if (s != null && s.Length > 0)
-                f = Convert.ToInt32(s.ToString());
+                f = Convert.ToInt32(s);
             else
                 f = 0;
 
@@ -1405,7 +1404,7 @@ namespace NFTMfile
                 {
                     if (typeEl.FirstChild.Value != null)
                     {
-                        type = typeEl.FirstChild.Value.ToString();
+                        type = typeEl.FirstChild.Value;
                         if (m_deb != null)
                         {
                             m_deb.Write("\tCFTMfile/pullFactRelID/typeEl type = {0}\n", type);
@@ -1445,8 +1444,7 @@ namespace NFTMfile
                 return 0;
             else
             {
-                string p = skipEl.FirstChild.Value;
-                return Convert.ToInt32(p);
+                return Convert.ToInt32(skipEl.FirstChild.Value);
             }
         }
 
@@ -1473,8 +1471,7 @@ namespace NFTMfile
                 return 0;
             else
             {
-                string p = recordEl.FirstChild.Value;
-                return Convert.ToInt32(p);
+                return Convert.ToInt32(recordEl.FirstChild.Value);
             }
         }
 

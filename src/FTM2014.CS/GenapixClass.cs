@@ -32,10 +32,7 @@ namespace FTM2014
             {
                 if (m_deb != null)
                 {
-                    string ver;
-
-                    ver = "2014";
-                    m_deb.Write("Initializing m_ftmFile ver. {0}\n", ver);
+                    m_deb.Write("Initializing m_ftmFile ver. 2014\n");
                     m_deb.Flush();
                 }
                 m_ftmFile = new NFTMfile.CFTMfile();
@@ -62,11 +59,7 @@ namespace FTM2014
             }
             catch (Exception e)
             {
-                string msg;
-
-                msg = "Type " + e.GetType().ToString() + ", \"" + e.Message + "\" (" + (e.InnerException != null ? e.InnerException.ToString() : "") + ")";
-
-                ret = msg;
+                ret = "Type " + e.GetType().ToString() + ", \"" + e.Message + "\" (" + (e.InnerException != null ? e.InnerException.ToString() : "") + ")";
 
                 if (m_deb != null)
                 {

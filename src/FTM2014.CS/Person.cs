@@ -531,9 +531,7 @@ namespace NFTMfile
                             {
                                 if (m_deb != null)
                                 {
-                                    int relInt = Convert.ToInt32((int)relationship.ID);
-
-                                    m_deb.Write("\t\t\t\tCGperson/getPerson got relationship {0} fact {1} {2} {3}\n", relInt, f.ID, f.Type.ToString(), f.ToString());
+                                    m_deb.Write("\t\t\t\tCGperson/getPerson got relationship {0} fact {1} {2} {3}\n", (int)relationship.ID, f.ID, f.Type.ToString(), f.ToString());
                                     m_deb.Flush();
                                 }
                                 int otherID;

@@ -28,7 +28,7 @@ public partial class TempPerson : IPerson
         }
         set
         {
-            _formatter = (PersonFormatInfo)(FormatInfo)value;
+            _formatter = (PersonFormatInfo)value;
         }
     }
     public IChild AddChild(IRelationship relationship, IPerson child)

@@ -17,7 +17,7 @@ public partial class TempPersonName : IPersonName
         }
         set
         {
-            _formatter = (PersonFormatInfo)(FormatInfo)value;
+            _formatter = (PersonFormatInfo)value;
         }
     }
     public TempPersonName()

@@ -76,11 +76,10 @@ namespace NFTMfile
             m_id = 0;
 
 
-            XmlNode person_data = Xperson.FirstChild;
-            person = person_data["persons"];
+            person = Xperson.FirstChild["persons"];
             if (person == null)
                 return false;
-            ePerson = (XmlElement)person["person"];
+            ePerson = person["person"];
             if (ePerson == null)
                 return false;
             attr = ePerson.Attributes.GetNamedItem("id");
@@ -193,8 +192,7 @@ namespace NFTMfile
         {
             if (!m_childIter.MoveNext())
                 return 0;
-            int id = (int)m_childIter.Current;
-            return id;
+            return (int)m_childIter.Current;
         }
         public override string
         ToString()

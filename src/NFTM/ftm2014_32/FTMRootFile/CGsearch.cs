@@ -68,8 +68,7 @@ namespace NFTMfile
                 m_deb.Flush();
             }
 
-            IList<IPerson> tempList = dataService.People.FindAll(this.CompareCriteria);
-            this.m_searchIter = tempList.GetEnumerator();
+            this.m_searchIter = dataService.People.FindAll(this.CompareCriteria).GetEnumerator();
             return GenapiReturnCode.D4OK;
         }
         public GenapiReturnCode
@@ -81,8 +80,7 @@ namespace NFTMfile
         public GenapiReturnCode
         getNextMatch(out IPerson sp)
         {
-            bool ok = m_searchIter.MoveNext();
-            if (!ok)
+            if (!m_searchIter.MoveNext())
             {
                 sp = null;
                 return GenapiReturnCode.r4eof;

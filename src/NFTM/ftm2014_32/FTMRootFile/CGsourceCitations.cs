@@ -302,7 +302,7 @@ namespace NFTMfile
             }
             XmlElement citationActual = citXMLdoc.CreateElement("citation");
             citationActual.SetAttribute("id", cit.m_cit.ID.ToString());
-            citationEle.AppendChild((XmlNode)citationActual);
+            citationEle.AppendChild(citationActual);
             XmlElement formatted = citXMLdoc.CreateElement("formatted");
             XmlText formattedTxtNode = citXMLdoc.CreateTextNode(cit.m_cit.ToString());
             formatted.AppendChild(formattedTxtNode);
@@ -312,7 +312,7 @@ namespace NFTMfile
             {
                 XmlElement text = citXMLdoc.CreateElement("text");
                 XmlText textTxtNode = citXMLdoc.CreateTextNode(cit.m_cit.CitationText);
-                text.AppendChild((XmlNode)textTxtNode);
+                text.AppendChild(textTxtNode);
                 citationActual.AppendChild(text);
             }
 
