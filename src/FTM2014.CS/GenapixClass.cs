@@ -24,7 +24,7 @@ namespace FTM2014
             string s, ret;
             int i, n;
 
-            n = 0;  // default to no error:
+            n = (int)NFTMfile.GenapiReturnCode.D4OK;  // default to no error:
 
             ret = "Unitialized";
 
@@ -66,7 +66,7 @@ namespace FTM2014
                     m_deb.Write("Exception caught here is {0}\n", ret);
                     m_deb.Flush();
                 }
-                n = 2;
+                n = (int)NFTMfile.GenapiReturnCode.r4after;
             }
 
             for (i = 0; (i < buflen) && (i < ret.Length); i++)

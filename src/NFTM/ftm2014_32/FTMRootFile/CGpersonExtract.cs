@@ -62,7 +62,7 @@ namespace NFTMfile
         excerpt(CGxmlDocument Xperson)
         {
             XmlElement ePerson, elem;
-            XmlNode person, child, attr;
+            XmlNode person, attr;
             int id;
             string strId;
 
