@@ -49,7 +49,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job1_OpenCheckCloseAndOpenAgain()
+    public void OpenCheckCloseAndOpenAgain()
     {
         Open();
         Assert.Equal(0, Call(IS_OPEN).code);
@@ -61,7 +61,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job1_MissingFileIsNotOpened()
+    public void MissingFileIsNotOpened()
     {
         var r = Call(GENIMP_OPEN, "nowhere.ged");
         Assert.Equal((int)GenapiReturnCode.GEN_UW_FILE_NOPEN, r.code);
@@ -75,7 +75,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job1_AnotherFileForgetsThePersonOfTheFirst()
+    public void AnotherFileForgetsThePersonOfTheFirst()
     {
         Open();
         Call(GET_PEP, Person(3));
@@ -85,7 +85,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job1_CallsBeforeOpenAnswerAfterButThoseAllowed()
+    public void CallsBeforeOpenAnswerAfterButThoseAllowed()
     {
         Assert.Equal((2, "Done"), Call(GET_PEP, Person(3)));
         Assert.Equal(2, Call(GENIMP_CLOSE).code);
@@ -94,7 +94,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job2_PersonById()
+    public void PersonById()
     {
         Open();
         var r = Call(GET_PEP, Person(3));
@@ -124,7 +124,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job2_UnknownPersonGivesZeroReply()
+    public void UnknownPersonGivesZeroReply()
     {
         Open();
         var r = Call(GET_PEP, Person(99));
@@ -133,7 +133,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job2_NameSexAndUidFactsHiddenUnlessCitedAndFirstOfATypePreferred()
+    public void NameSexAndUidFactsHiddenUnlessCitedAndFirstOfATypePreferred()
     {
         Open();
         string william = Call(GET_PEP, Person(1)).answer;
@@ -146,7 +146,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job3_HowManyPeople()
+    public void HowManyPeople()
     {
         Open();
         Assert.Equal("7", At(Call(TOT_INDIV).answer, "/ProgenyGenapix/persons/total"));
@@ -154,7 +154,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job4_DefaultIndividualIsTheFirstOfTheFile()
+    public void DefaultIndividualIsTheFirstOfTheFile()
     {
         Open();
         var r = Call(DEFAULT_INDIV);
@@ -163,7 +163,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job5_WalkInNameOrderWithItsBounds()
+    public void WalkInNameOrderWithItsBounds()
     {
         Open();
         var r = Call(GET_FIRST_SURNAME);
@@ -188,7 +188,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job6_MoveInNameOrder()
+    public void MoveInNameOrder()
     {
         Open();
         Assert.Equal(0, Call(GO_REC, Env("<currentRecord>3</currentRecord>")).code);
@@ -202,7 +202,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job7_FindByNameGivesThatPersonOrTheNext()
+    public void FindByNameGivesThatPersonOrTheNext()
     {
         Open();
         string name = "<person><name><given>{0}</given><family>{1}</family></name></person>";
@@ -215,7 +215,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job8_SearchByName()
+    public void SearchByName()
     {
         Open();
         Assert.Equal(0, Call(GENIMP_QUERY, Env("<person><name><given>JO</given></name></person>")).code);
@@ -232,7 +232,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job9_EventsThenRelationships()
+    public void EventsThenRelationships()
     {
         Open();
         var r = Call(GET_EV, Person(3));
@@ -245,7 +245,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job10_Parents()
+    public void Parents()
     {
         Open();
         var r = Call(GET_PARENTS, Person(3));
@@ -255,7 +255,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job11_ChildrenOfTheMotherAndOfTheFather()
+    public void ChildrenOfTheMotherAndOfTheFather()
     {
         Open();
         string child = Call(GET_PEP, Person(5)).answer;
@@ -272,7 +272,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job12_PhotoPrimaryElseFirstElseNone()
+    public void PhotoPrimaryElseFirstElseNone()
     {
         Open();
         Assert.Equal("william.jpg", At(Call(PHOTO_NAME, Person(1)).answer, "//person[@id='1']/photo"));
@@ -282,7 +282,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job13_PersonNotes()
+    public void PersonNotes()
     {
         Open();
         string text = "William kept a loom in the cellar\nof the house on Marsh Lane.";
@@ -293,7 +293,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job14_FactRelationshipAndPersonNotes()
+    public void FactRelationshipAndPersonNotes()
     {
         Open();
         var r = Call(MEMO_IN_EV, Person(3, "<event id=\"13\"/>"));
@@ -306,7 +306,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job15_CitationsOfAFactThenOfAllFacts()
+    public void CitationsOfAFactThenOfAllFacts()
     {
         Open();
         var r = Call(GET_FO, Person(3, "<event id=\"13\"/>"));
@@ -332,7 +332,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job16_OneCitation()
+    public void OneCitation()
     {
         Open();
         string request = "<ProgenyGenapix><person id=\"3\"><event id=\"15\">{0}</event></person></ProgenyGenapix>";
@@ -353,7 +353,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job17_SearchKey()
+    public void SearchKey()
     {
         Open();
         Call(SET_KEY, Env("<key>4</key>"));
@@ -363,7 +363,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job18_OtherCodes()
+    public void OtherCodes()
     {
         Open();
         Assert.Equal((0, "Done"), Call(IS_CURRENT_PE, Person(3)));
@@ -371,7 +371,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job19_AnswerCutAtBuflenPaddedAndExceptionsCaught()
+    public void AnswerCutAtBuflenPaddedAndExceptionsCaught()
     {
         char[] buf = new char[300];
         Family.CopyTo(0, buf, 0, Family.Length);
@@ -390,7 +390,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job20_LocateFamilyTreeMakerInTheRegistry()
+    public void LocateFamilyTreeMakerInTheRegistry()
     {
         string key = @"applications\ftm.exe";
         Registry.ClassesRoot.CreateSubKey(key + @"\shell\Open\Command").SetValue("", @"C:\Program Files\FTM\ftm.exe");
@@ -406,7 +406,7 @@ public class GenapixTests
     }
 
     [Fact]
-    public void Job21_DumpAssembliesFollowsReferences()
+    public void DumpAssembliesFollowsReferences()
     {
         Assembly asm = typeof(GenapixClass).Assembly;
         MemoryStream ms = new MemoryStream();
