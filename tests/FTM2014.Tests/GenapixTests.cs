@@ -9,6 +9,7 @@ using Microsoft.Win32;
 using NFTMfile;
 using Xunit;
 using static NFTMfile.GenapiFunctionCodes;
+using static NFTMfile.GenapiReturnCode;
 
 // Each job of the plug-in through GenapixClass.genapix, as the charting program calls it, on examples/family.ged.
 // In that tree person 3 is John Hartley: facts 11 (cited Name), 13 and 14 (Births), 15 (Occupation), citations 1-3.
@@ -17,11 +18,11 @@ public class GenapixTests
     static readonly string Family = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "family.ged");
     readonly GenapixClass m_genapix = new GenapixClass();
 
-    (int code, string answer) Call(GenapiFunctionCodes func, string request = "")
+    (GenapiReturnCode code, string answer) Call(GenapiFunctionCodes func, string request = "")
     {
         char[] buf = new char[65536];
         request.CopyTo(0, buf, 0, request.Length);
-        int code = m_genapix.genapix((int)func, ref buf, buf.Length);
+        GenapiReturnCode code = (GenapiReturnCode)m_genapix.genapix((int)func, ref buf, buf.Length);
         return (code, new string(buf).TrimEnd('\0'));
     }
 
@@ -38,7 +39,7 @@ public class GenapixTests
     }
     static string Id(string answer) { return At(answer, "/ProgenyGenapix/persons/person/@id"); }
 
-    void Open() { Assert.Equal((0, "OK"), Call(GENIMP_OPEN, Family)); }
+    void Open() { Assert.Equal((D4OK, "OK"), Call(GENIMP_OPEN, Family)); }
 
     // A GEDCOM file in the temp folder holding the given records.
     static string Ged(string records)
@@ -52,10 +53,10 @@ public class GenapixTests
     public void OpenCheckCloseAndOpenAgain()
     {
         Open();
-        Assert.Equal(0, Call(IS_OPEN).code);
-        Assert.Equal(0, Call(GENIMP_CLOSE).code);
-        Assert.Equal((int)GenapiReturnCode.GEN_UW_FILE_NOPEN, Call(IS_OPEN).code);
-        Assert.Equal(2, Call(TOT_INDIV).code);
+        Assert.Equal(D4OK, Call(IS_OPEN).code);
+        Assert.Equal(D4OK, Call(GENIMP_CLOSE).code);
+        Assert.Equal(GEN_UW_FILE_NOPEN, Call(IS_OPEN).code);
+        Assert.Equal(r4after, Call(TOT_INDIV).code);
         Open();
         Assert.Equal("7", At(Call(TOT_INDIV).answer, "//total"));
     }
@@ -64,14 +65,14 @@ public class GenapixTests
     public void MissingFileIsNotOpened()
     {
         var r = Call(GENIMP_OPEN, "nowhere.ged");
-        Assert.Equal((int)GenapiReturnCode.GEN_UW_FILE_NOPEN, r.code);
+        Assert.Equal(GEN_UW_FILE_NOPEN, r.code);
         Assert.Contains("FileNotFoundException", r.answer);
         Assert.EndsWith("'GetDataService' failed", r.answer);
-        Assert.Equal((int)GenapiReturnCode.GEN_UW_FILE_NOPEN, Call(IS_OPEN).code);
+        Assert.Equal(GEN_UW_FILE_NOPEN, Call(IS_OPEN).code);
 
         Open();
-        Assert.Equal((int)GenapiReturnCode.GEN_UW_FILE_NOPEN, Call(GENIMP_OPEN, "nowhere.ged").code);
-        Assert.Equal((int)GenapiReturnCode.GEN_UW_FILE_NOPEN, Call(IS_OPEN).code);
+        Assert.Equal(GEN_UW_FILE_NOPEN, Call(GENIMP_OPEN, "nowhere.ged").code);
+        Assert.Equal(GEN_UW_FILE_NOPEN, Call(IS_OPEN).code);
     }
 
     [Fact]
@@ -79,18 +80,18 @@ public class GenapixTests
     {
         Open();
         Call(GET_PEP, Person(3));
-        Assert.Equal((0, "OK"), Call(GENIMP_OPEN, Ged("0 @I1@ INDI\n0 @I2@ INDI\n0 @I3@ INDI\n1 NAME Solo /Person/\n")));
+        Assert.Equal((D4OK, "OK"), Call(GENIMP_OPEN, Ged("0 @I1@ INDI\n0 @I2@ INDI\n0 @I3@ INDI\n1 NAME Solo /Person/\n")));
         var r = Call(GET_FO, Person(3));
-        Assert.Equal((2, "0"), (r.code, Id(r.answer)));
+        Assert.Equal((r4after, "0"), (r.code, Id(r.answer)));
     }
 
     [Fact]
     public void CallsBeforeOpenAnswerAfterButThoseAllowed()
     {
-        Assert.Equal((2, "Done"), Call(GET_PEP, Person(3)));
-        Assert.Equal(2, Call(GENIMP_CLOSE).code);
-        Assert.Equal(2, Call(DEFAULT_INDIV).code);
-        Assert.Equal((0, "Done"), Call(GENIMP_START_TRACE));
+        Assert.Equal((r4after, "Done"), Call(GET_PEP, Person(3)));
+        Assert.Equal(r4after, Call(GENIMP_CLOSE).code);
+        Assert.Equal(r4after, Call(DEFAULT_INDIV).code);
+        Assert.Equal((D4OK, "Done"), Call(GENIMP_START_TRACE));
     }
 
     [Fact]
@@ -98,7 +99,7 @@ public class GenapixTests
     {
         Open();
         var r = Call(GET_PEP, Person(3));
-        Assert.Equal(0, r.code);
+        Assert.Equal(D4OK, r.code);
         string p = "/ProgenyGenapix/persons/person";
         Assert.Equal("John", At(r.answer, p + "/name/given"));
         Assert.Equal("Hartley", At(r.answer, p + "/name/family"));
@@ -128,7 +129,7 @@ public class GenapixTests
     {
         Open();
         var r = Call(GET_PEP, Person(99));
-        Assert.Equal(2, r.code);
+        Assert.Equal(r4after, r.code);
         Assert.Equal("0", Id(r.answer));
     }
 
@@ -158,7 +159,7 @@ public class GenapixTests
     {
         Open();
         var r = Call(DEFAULT_INDIV);
-        Assert.Equal(0, r.code);
+        Assert.Equal(D4OK, r.code);
         Assert.Equal("William", At(r.answer, "//person[@id='1']/name/given"));
     }
 
@@ -167,38 +168,38 @@ public class GenapixTests
     {
         Open();
         var r = Call(GET_FIRST_SURNAME);
-        Assert.Equal((0, "4"), (r.code, Id(r.answer)));
-        Assert.Equal(4, Call(GETP_PE).code);
+        Assert.Equal((D4OK, "4"), (r.code, Id(r.answer)));
+        Assert.Equal(r4bof, Call(GETP_PE).code);
         string order = "4";
-        while ((r = Call(GETN_PE)).code == 0)
+        while ((r = Call(GETN_PE)).code == D4OK)
             order += " " + Id(r.answer);
         // Baker, Clarke, Hartley with no given name, George, John and William Hartley, Moore
         Assert.Equal("4 2 5 7 3 1 6", order);
-        Assert.Equal(3, r.code);
+        Assert.Equal(r4eof, r.code);
         Assert.Equal("6", Id(Call(GETC_PE).answer));
         Assert.Equal("1", Id(Call(GETP_PE).answer));
         Assert.Equal("5", Id(Call(GETR_PE, Env("<person recno=\"2\"/>")).answer));
         r = Call(GETR_PE, Env("<person recno=\"7\"/>"));
-        Assert.Equal((2, "0"), (r.code, Id(r.answer)));
+        Assert.Equal((r4after, "0"), (r.code, Id(r.answer)));
         Assert.Equal("4", Id(Call(GETF_PEN).answer));
 
-        Assert.Equal((0, "OK"), Call(GENIMP_OPEN, Ged("")));
+        Assert.Equal((D4OK, "OK"), Call(GENIMP_OPEN, Ged("")));
         r = Call(GET_FIRST_SURNAME);
-        Assert.Equal((3, "0"), (r.code, Id(r.answer)));
+        Assert.Equal((r4eof, "0"), (r.code, Id(r.answer)));
     }
 
     [Fact]
     public void MoveInNameOrder()
     {
         Open();
-        Assert.Equal(0, Call(GO_REC, Env("<currentRecord>3</currentRecord>")).code);
+        Assert.Equal(D4OK, Call(GO_REC, Env("<currentRecord>3</currentRecord>")).code);
         Assert.Equal("7", Id(Call(GETC_PE).answer));
-        Assert.Equal(0, Call(SKIP, Env("<skip>2</skip>")).code);
+        Assert.Equal(D4OK, Call(SKIP, Env("<skip>2</skip>")).code);
         Assert.Equal("5", At(Call(GET_CURR_RECPTR).answer, "//currentRecord"));
         Assert.Equal((5.0 / 7).ToString(), At(Call(GET_POSITION).answer, "//position"));
-        Assert.Equal(0, Call(SET_POSITION, Env("<position>0.5</position>")).code);
+        Assert.Equal(D4OK, Call(SET_POSITION, Env("<position>0.5</position>")).code);
         Assert.Equal("3", At(Call(GET_CURR_RECPTR).answer, "//currentRecord"));
-        Assert.Equal(3, Call(GO_REC, Env("<currentRecord>8</currentRecord>")).code);
+        Assert.Equal(r4eof, Call(GO_REC, Env("<currentRecord>8</currentRecord>")).code);
     }
 
     [Fact]
@@ -210,7 +211,7 @@ public class GenapixTests
         var r = Call(GET_PEN, Env(string.Format(name, "Jo", "hartley")));
         Assert.Equal("3", Id(r.answer));
         Assert.Equal("4", At(r.answer, "//person/@recno"));
-        Assert.Equal(3, Call(GET_PEN, Env(string.Format(name, "Zed", "Zzz"))).code);
+        Assert.Equal(r4eof, Call(GET_PEN, Env(string.Format(name, "Zed", "Zzz"))).code);
         Assert.Equal("5", Id(Call(GET_PEN, Env(string.Format(name, "", "Hartley"))).answer));
     }
 
@@ -218,16 +219,16 @@ public class GenapixTests
     public void SearchByName()
     {
         Open();
-        Assert.Equal(0, Call(GENIMP_QUERY, Env("<person><name><given>JO</given></name></person>")).code);
+        Assert.Equal(D4OK, Call(GENIMP_QUERY, Env("<person><name><given>JO</given></name></person>")).code);
         Assert.Equal("3", Id(Call(GET_MATCH).answer));
-        Assert.Equal(3, Call(GETN_MATCH).code);
+        Assert.Equal(r4eof, Call(GETN_MATCH).code);
 
         Call(GENIMP_QUERY, Env("<person><name><given>o</given><family>hart</family></name></person>"));
         Assert.Equal("3", Id(Call(GET_MATCH).answer));
         Assert.Equal("7", Id(Call(GETN_MATCH).answer));
-        Assert.Equal(3, Call(GETN_MATCH).code);
+        Assert.Equal(r4eof, Call(GETN_MATCH).code);
 
-        Assert.Equal(0, Call(GENIMP_QUERY, Env("<person><name><given>JO</given></name><child/></person>")).code);
+        Assert.Equal(D4OK, Call(GENIMP_QUERY, Env("<person><name><given>JO</given></name><child/></person>")).code);
         Assert.Equal("3", Id(Call(GET_MATCH).answer));
     }
 
@@ -237,10 +238,10 @@ public class GenapixTests
         Open();
         var r = Call(GET_EV, Person(3));
         string seen = At(r.answer, "//event/@id");
-        while ((r = Call(GETN_EV, Person(3))).code == 0)
+        while ((r = Call(GETN_EV, Person(3))).code == D4OK)
             seen += " " + (At(r.answer, "//person/event/@id") ?? "rel" + At(r.answer, "//person/relationship/@id"));
         Assert.Equal("11 13 14 15 30 rel3", seen);
-        Assert.Equal(2, r.code);
+        Assert.Equal(r4after, r.code);
         Assert.Equal("11", At(Call(GET_EV, Person(3)).answer, "//event/@id"));
     }
 
@@ -251,7 +252,7 @@ public class GenapixTests
         var r = Call(GET_PARENTS, Person(3));
         Assert.Equal("William", At(r.answer, "//person[@id='1']/name/given"));
         Assert.Equal("Mary", At(Call(GETN_PARENTS).answer, "//person[@id='2']/name/given"));
-        Assert.Equal(2, Call(GETN_PARENTS).code);
+        Assert.Equal(r4after, Call(GETN_PARENTS).code);
     }
 
     [Fact]
@@ -261,14 +262,14 @@ public class GenapixTests
         string child = Call(GET_PEP, Person(5)).answer;
         Assert.Equal("3", Id(Call(GET_PEF, child).answer));
         Assert.Equal("5", Id(Call(GETN_PE).answer));
-        Assert.Equal(2, Call(GETN_PE).code);
+        Assert.Equal(r4after, Call(GETN_PE).code);
 
         var r = Call(GET_PEM, child);
-        Assert.Equal((0, "5"), (r.code, Id(r.answer)));
-        Assert.Equal(2, Call(GETN_PE).code);
+        Assert.Equal((D4OK, "5"), (r.code, Id(r.answer)));
+        Assert.Equal(r4after, Call(GETN_PE).code);
 
         r = Call(GET_PEM, Call(GET_PEP, Person(1)).answer);
-        Assert.Equal((2, "0"), (r.code, Id(r.answer)));
+        Assert.Equal((r4after, "0"), (r.code, Id(r.answer)));
     }
 
     [Fact]
@@ -278,7 +279,7 @@ public class GenapixTests
         Assert.Equal("william.jpg", At(Call(PHOTO_NAME, Person(1)).answer, "//person[@id='1']/photo"));
         Assert.Equal("john.jpg", At(Call(PHOTO_NAME, Person(3)).answer, "//person[@id='3']/photo"));
         var r = Call(PHOTO_NAME, Person(2));
-        Assert.Equal((2, "0"), (r.code, Id(r.answer)));
+        Assert.Equal((r4after, "0"), (r.code, Id(r.answer)));
     }
 
     [Fact]
@@ -301,8 +302,8 @@ public class GenapixTests
         r = Call(MEMO_LEN_EV, Person(1, "<event id=\"1\"><type>relationship</type></event>"));
         Assert.Equal("Married at the parish church of St Peter.", At(r.answer, "//event[@id='1']/notes"));
         r = Call(MEMO_IN_EV, Person(3));
-        Assert.Equal((0, "John moved to York in 1899."), (r.code, At(r.answer, "//person/notes")));
-        Assert.Equal(2, Call(MEMO_IN_EV, Person(3, "<event id=\"999\"/>")).code);
+        Assert.Equal((D4OK, "John moved to York in 1899."), (r.code, At(r.answer, "//person/notes")));
+        Assert.Equal(r4after, Call(MEMO_IN_EV, Person(3, "<event id=\"999\"/>")).code);
     }
 
     [Fact]
@@ -310,7 +311,7 @@ public class GenapixTests
     {
         Open();
         var r = Call(GET_FO, Person(3, "<event id=\"13\"/>"));
-        Assert.Equal(0, r.code);
+        Assert.Equal(D4OK, r.code);
         string c = "//person[@id='3']/event[@id='13']/citation[@id='2']";
         Assert.Equal("Church of England, Parish Registers of Leeds, Thoresby Society, Leeds, 1891, Births 1875, p. 14",
                      At(r.answer, c + "/formatted"));
@@ -322,10 +323,10 @@ public class GenapixTests
                      string.Join("|", new[] { "publisher", "date", "location" }.Select(e => At(r.answer, c + "/source/publish/" + e))));
         Assert.Equal("Calverley Street, Leeds LS1 3AB|library@example.org|Leeds Central Library|+44 113 378 5005",
                      string.Join("|", new[] { "address", "email", "name", "phone" }.Select(e => At(r.answer, c + "/source/repository/" + e))));
-        Assert.Equal(2, Call(GETN_FO).code);
+        Assert.Equal(r4after, Call(GETN_FO).code);
 
         string seen = At(Call(GET_FO, Person(3)).answer, "//citation/@id");
-        while ((r = Call(GETN_FO)).code == 0)
+        while ((r = Call(GETN_FO)).code == D4OK)
             seen += " " + At(r.answer, "//citation/@id");
         Assert.Equal("1 2 3", seen);
         Assert.Equal("0", Id(r.answer));
@@ -337,19 +338,19 @@ public class GenapixTests
         Open();
         string request = "<ProgenyGenapix><person id=\"3\"><event id=\"15\">{0}</event></person></ProgenyGenapix>";
         var r = Call(BUILD_CIT, string.Format(request, "<citation id=\"3\"/>"));
-        Assert.Equal((0, "Census 1901, folio 3"), (r.code, At(r.answer, "//event[@id='15']/citation[@id='3']/detail")));
+        Assert.Equal((D4OK, "Census 1901, folio 3"), (r.code, At(r.answer, "//event[@id='15']/citation[@id='3']/detail")));
         Assert.Equal("3", At(Call(FORMAT_CIT, string.Format(request, "<citation id=\"3\"/>")).answer, "//citation/@id"));
         r = Call(FORMAT_CIT, string.Format(request, ""));
-        Assert.Equal((2, "0"), (r.code, Id(r.answer)));
+        Assert.Equal((r4after, "0"), (r.code, Id(r.answer)));
         r = Call(BUILD_CIT, "<ProgenyGenapix><event id=\"15\"><citation id=\"3\"/></event></ProgenyGenapix>");
-        Assert.Equal((2, "0"), (r.code, Id(r.answer)));
+        Assert.Equal((r4after, "0"), (r.code, Id(r.answer)));
 
         // A citation of any fact is looked up for the person asked, not the one before.
         request = "<ProgenyGenapix><person id=\"{0}\"><event><citation id=\"2\"/></event></person></ProgenyGenapix>";
         r = Call(FORMAT_CIT, string.Format(request, 3));
-        Assert.Equal((0, "13"), (r.code, At(r.answer, "//person[@id='3']/event[citation/@id='2']/@id")));
+        Assert.Equal((D4OK, "13"), (r.code, At(r.answer, "//person[@id='3']/event[citation/@id='2']/@id")));
         Call(GET_FO, Person(3));
-        Assert.Equal((2, ""), Call(FORMAT_CIT, string.Format(request, 1)));
+        Assert.Equal((r4after, ""), Call(FORMAT_CIT, string.Format(request, 1)));
     }
 
     [Fact]
@@ -366,8 +367,8 @@ public class GenapixTests
     public void OtherCodes()
     {
         Open();
-        Assert.Equal((0, "Done"), Call(IS_CURRENT_PE, Person(3)));
-        Assert.Equal((0, "Done"), Call(AUTHOR));
+        Assert.Equal((D4OK, "Done"), Call(IS_CURRENT_PE, Person(3)));
+        Assert.Equal((D4OK, "Done"), Call(AUTHOR));
     }
 
     [Fact]
@@ -375,7 +376,7 @@ public class GenapixTests
     {
         char[] buf = new char[300];
         Family.CopyTo(0, buf, 0, Family.Length);
-        Assert.Equal(0, m_genapix.genapix((int)GENIMP_OPEN, ref buf, buf.Length));
+        Assert.Equal((int)D4OK, m_genapix.genapix((int)GENIMP_OPEN, ref buf, buf.Length));
         Assert.Equal("OK", new string(buf, 0, 2));
         Assert.All(buf.Skip(2), ch => Assert.Equal('\0', ch));
 
@@ -385,7 +386,7 @@ public class GenapixTests
         Assert.All(buf.Skip(20), ch => Assert.Equal('\0', ch));
 
         var r = Call(GET_PEP, Env("<person id=\"x\"/>"));
-        Assert.Equal(2, r.code);
+        Assert.Equal(r4after, r.code);
         Assert.StartsWith("Type System.FormatException, \"", r.answer);
     }
 
